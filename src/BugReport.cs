@@ -142,6 +142,10 @@ namespace com.torvinex.bugreport
 			{
 				return;
 			}
+
+			string infoName = "IosInfo";
+			Type iosType = typeof(UnityEngine.iOS.Device);
+			DumpProperties(share, cachePath, infoName, iosType);
 		}
 
 		private static void							DumpProperties(NativeShare share,

@@ -179,3 +179,11 @@ namespace UnityEngine
 		}
 	}
 }
+
+namespace UnityEngine.iOS
+{
+	public static class Device
+	{
+		public static string						systemVersion { get; set; } = "17.0";
+	}
+}

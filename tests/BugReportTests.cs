@@ -93,15 +93,19 @@ public class BugReportTests : IDisposable
 		Assert.Contains("temporaryCachePath : " + cache, lines);
 	}
 
-	[Fact]
-	public void										DeviceInfoDumpsSystemAndScreen()
+	[Theory]
+	[InlineData(RuntimePlatform.LinuxPlayer, "SystemInfo ScreenInfo", "graphicsUVStartsAtTop : ")]
+	[InlineData(RuntimePlatform.IPhonePlayer, "IosInfo SystemInfo ScreenInfo", "systemVersion : ")]
+	public void										DeviceInfoDumpsSystemScreenAndIosOnAnIPhone(
+		RuntimePlatform platform, string names, string firstFileLine)
 	{
+		Application.platform = platform;
 		Screen.width = 5;
 		string[] files = Files(Prepare(new Report() { includeDeviceInfo = true }));
 
-		Assert.Equal(new[] { "SystemInfo.txt", "ScreenInfo.txt" }, files.Select(Path.GetFileName));
-		Assert.Contains("graphicsUVStartsAtTop : ", File.ReadAllText(files[0]));
-		Assert.Contains("width : 5", File.ReadAllLines(files[1]));
+		Assert.Equal(names.Split(' '), files.Select(Path.GetFileNameWithoutExtension));
+		Assert.Contains(firstFileLine, File.ReadAllText(files[0]));
+		Assert.Contains("width : 5", File.ReadAllLines(files.Last()));
 	}
 
 	[Fact]
