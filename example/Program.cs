@@ -28,7 +28,7 @@ public partial class Program
 {
 	// Runs a coroutine as Unity does: a yielded IEnumerator runs inline to its end, any other
 	// yielded value only waits a step.
-	public static void Run(IEnumerator coroutine)
+	public static void								Run(IEnumerator coroutine)
 	{
 		while (coroutine.MoveNext())
 		{
