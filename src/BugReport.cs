@@ -206,7 +206,7 @@ namespace com.torvinex.bugreport
 			// ensure directories
 			try
 			{
-				DirectoryInfo di = Directory.CreateDirectory(cachePath);
+				Directory.CreateDirectory(cachePath);
 			}
 			catch (Exception ex)
 			{
